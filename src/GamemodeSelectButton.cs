@@ -1,5 +1,4 @@
 using UnityEngine;
-using SimpleJSON;
 
 public class GamemodeSelectButton : MyUIButton {
 	public static GameMode selectedGamemode = GameMode.Normal;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using SimpleJSON;
 
 public class LoginScreen : MonoBehaviour {
     public static LoginScreen self { get; private set; }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Shader property ids are looked up once in Awake so renderers do not hash the names every frame.

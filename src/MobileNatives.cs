@@ -13,7 +13,7 @@ public class MobileNatives : MonoBehaviour {
 
 	public void UrlPassed (string url) {
 		if (url.StartsWith("galvaro://")) {
-			url = url.Substring(8, url.Length-8);
+			url = url.Substring("galvaro://".Length);
 			if (url.StartsWith("team-")) {
 				string teamCode = url.Substring(5, url.Length-5);
 				TeamsUI.JoinTeamFromUriScheme(teamCode);

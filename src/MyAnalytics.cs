@@ -16,6 +16,7 @@ public class MyAnalytics : MonoBehaviour {
 	}
 
 	public static void TrackGameStart () {
+		self.StartCoroutine(self.TrackGameStartCoroutine());
 	}
 
 	IEnumerator TrackGameStartCoroutine () {

@@ -289,7 +289,7 @@ public class Socket : MonoBehaviour {
 				}
 			}
 			byte[] bytesArray = bytes.ToArray();
-			ws.SendAsync(bytesArray, (ok) => { });
+			ws.Send(bytesArray);
 			return true;
 		}
 		return false;
@@ -548,6 +548,8 @@ public class Socket : MonoBehaviour {
 				Debug.Log("server is ready");
 				Transition.Resume();
 				LoginScreen.serverDidSendReady = true;
+				Send(SendAction.READY);
+				LocalPlayerMovement.self.didSendSecondReady = true;
 			}
 
 			if(action == ReceiveAction.PLAYER_HIT_LINE && data.Length > 7) {

@@ -42,12 +42,12 @@ namespace galvaro.servers {
 
         public bool PingWsAlive {
             get {
-                return ws != null && ws.ReadyState == WebSocketState.OPEN;
+                return ws != null && ws.ReadyState == WebSocketState.Open;
             }
         }
         public bool PingWsAlive6 {
             get {
-                return ws6 != null && ws6.ReadyState == WebSocketState.OPEN;
+                return ws6 != null && ws6.ReadyState == WebSocketState.Open;
             }
         }
 
@@ -163,7 +163,7 @@ namespace galvaro.servers {
                 lastPingTime = DateTime.Now;
                 ws.SendAsync (new byte[1], null);
                 return pingTries >= 4;
-            } else if (ws.ReadyState == WebSocketState.CONNECTING) {
+            } else if (ws.ReadyState == WebSocketState.Connecting) {
                 return false;
             } else {
                 return TestSuccessfulConnection ();
@@ -185,7 +185,7 @@ namespace galvaro.servers {
                 lastPingTime6 = DateTime.Now;
                 ws6.SendAsync (new byte[1], null);
                 return pingTries6 >= 4;
-            } else if (ws6.ReadyState == WebSocketState.CONNECTING) {
+            } else if (ws6.ReadyState == WebSocketState.Connecting) {
                 return false;
             } else {
                 return TestSuccessfulConnection6 ();

@@ -1,0 +1,24 @@
+// Engine stand-in: the attributes the scripts carry.
+using System;
+
+namespace UnityEngine {
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HideInInspector : Attribute {
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute {
+	}
+
+	/// <summary>
+	/// AddComponent adds the required component first when the object lacks it.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute {
+		public Type m_Type0;
+
+		public RequireComponent(Type requiredComponent) {
+			m_Type0 = requiredComponent;
+		}
+	}
+}

@@ -1,0 +1,23 @@
+// Engine stand-in: a part of a GameObject.
+namespace UnityEngine {
+	public class Component : Object {
+		public GameObject gameObject { get; internal set; }
+
+		public Transform transform {
+			get { return gameObject.transform; }
+		}
+
+		public override string name {
+			get { return gameObject.name; }
+			set { gameObject.name = value; }
+		}
+
+		public T GetComponent<T>() {
+			return gameObject.GetComponent<T>();
+		}
+
+		public T[] GetComponentsInChildren<T>() {
+			return gameObject.GetComponentsInChildren<T>();
+		}
+	}
+}

@@ -1,0 +1,5 @@
+// Engine stand-in: a font; fonts are blank placeholders.
+namespace UnityEngine {
+	public class Font : Object {
+	}
+}

@@ -1,0 +1,16 @@
+// Engine stand-in: one finger on the screen in a frame.
+namespace UnityEngine {
+	public enum TouchPhase {
+		Began,
+		Moved,
+		Stationary,
+		Ended,
+		Canceled
+	}
+
+	public struct Touch {
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+}
