@@ -20,7 +20,10 @@ public static class Scenes {
 		materials.hitLineMat = materials.honkMat = materials.transitionTextClip = Blank();
 		materials.arial = new Font();
 		Make<Meshes>("Meshes");
-		Make<Objects>("Objects").dialogPrefab = dialogPrefab = dialogPrefab ?? BuildDialogPrefab();
+		if (dialogPrefab == null) {
+			dialogPrefab = BuildDialogPrefab();
+		}
+		Make<Objects>("Objects").dialogPrefab = dialogPrefab;
 		var transition = Make<Transition>("Transition");
 		transition.cover = transition.gameObject.AddComponent<CanvasGroup>();
 		transition.text = Label("TransitionText", transition.transform, string.Empty);

@@ -36,6 +36,7 @@ public class LoginScreen : MonoBehaviour {
                 //but also when firststart is true (aka when you just opened the game and not when coming out of the game view)
                 firstStart = false;
 				MyDeath.closedBecauseOfDeath = false;
+				serverDidSendReady = false;
 				notifiactionText.text = string.Empty;
                 Ads.ShowAd();
             } else if (serverDidSendReady) {

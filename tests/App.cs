@@ -33,7 +33,7 @@ public class App : IDisposable {
 	/// Quits the running app, restarts the servers and opens the app anew on Login, its state reset as
 	/// a new launch; the saved preferences are given.
 	/// </summary>
-	public static void Start(Settings settings = null, Dictionary<string, string> prefs = null) {
+	public static void Start(Settings settings = null, Dictionary<string, object> prefs = null) {
 		Quit();
 		settings = settings ?? new Settings();
 		settings.HttpPort = HttpPort;
@@ -42,8 +42,12 @@ public class App : IDisposable {
 		StandIn.Reset();
 		ResetStatics();
 		PlayerPrefs.UseFile(null);
-		foreach (var pref in prefs ?? new Dictionary<string, string>()) {
-			PlayerPrefs.SetString(pref.Key, pref.Value);
+		foreach (var pref in prefs ?? new Dictionary<string, object>()) {
+			if (pref.Value is int) {
+				PlayerPrefs.SetInt(pref.Key, (int)pref.Value);
+			} else {
+				PlayerPrefs.SetString(pref.Key, (string)pref.Value);
+			}
 		}
 		SceneManager.LoadScene("Login");
 		Host.Step(0);
@@ -125,6 +129,15 @@ public class App : IDisposable {
 		Do("name " + name);
 		Do("press Join");
 		Until(() => LocalPlayerMovement.self != null && LocalPlayerMovement.self.didSendSecondReady && Transition.self.cover.alpha == 0, "the game to start");
+	}
+
+	/// <summary>
+	/// Leaves the game through Escape and the dialog's Yes, back on Login.
+	/// </summary>
+	public static void Leave() {
+		Do("key escape");
+		Do("press Yes");
+		Until(() => SceneManager.GetActiveScene().name == "Login" && Transition.self.cover.alpha == 0, "the Login screen");
 	}
 
 	public static void Server(string line) {

@@ -1,4 +1,4 @@
-// Engine stand-in: a texture's pixels, kept in memory.
+// Engine stand-in: a texture's pixels, kept in memory; nothing is drawn.
 namespace UnityEngine {
 	public enum TextureFormat {
 		ARGB32
@@ -16,14 +16,19 @@ namespace UnityEngine {
 			pixels = new Color[width * height];
 		}
 
+		/// <summary>
+		/// Coordinates outside the texture wrap around, as the engine's default repeat mode does.
+		/// </summary>
 		public void SetPixel(int x, int y, Color color) {
-			if (x >= 0 && y >= 0 && x < width && y < height) {
-				pixels[y * width + x] = color;
-			}
+			pixels[Index(x, y)] = color;
 		}
 
 		public Color GetPixel(int x, int y) {
-			return pixels[y * width + x];
+			return pixels[Index(x, y)];
+		}
+
+		int Index(int x, int y) {
+			return ((y % height + height) % height) * width + (x % width + width) % width;
 		}
 
 		public void Apply() {
