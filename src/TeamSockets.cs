@@ -302,7 +302,7 @@ public class TeamSockets : MonoBehaviour {
     /// Marks the close as intentional before closing, so OnClose shows no notification.
     /// </summary>
     public static void Close(bool resetTeamData = true) {
-        nextOnCloseWillBeIntentional = true;
+        nextOnCloseWillBeIntentional = ws != null || ws4 != null || ws6 != null;
         nextOnCloseResetTeamData = resetTeamData;
         if(ws != null) {
             ws.Close();
