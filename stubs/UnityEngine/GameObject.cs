@@ -10,9 +10,6 @@ namespace UnityEngine {
 		internal bool isPrefab;
 		bool _activeSelf = true;
 
-		public GameObject() : this("New Game Object") {
-		}
-
 		public GameObject(string name) {
 			this.name = name;
 			AddComponent<RectTransform>();
@@ -21,10 +18,6 @@ namespace UnityEngine {
 
 		public Transform transform {
 			get { return (Transform)components[0]; }
-		}
-
-		public GameObject gameObject {
-			get { return this; }
 		}
 
 		public bool activeSelf {

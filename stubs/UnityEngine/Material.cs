@@ -17,10 +17,5 @@ namespace UnityEngine {
 		public void SetFloat(int nameID, float value) {
 			floats[nameID] = value;
 		}
-
-		public float GetFloat(int nameID) {
-			float value;
-			return floats.TryGetValue(nameID, out value) ? value : 0;
-		}
 	}
 }

@@ -1,4 +1,4 @@
-// Engine stand-in: the window's size and dots per inch, set by the host.
+// Engine stand-in: the window's size and dots per inch; the setters are the stand-in's own, for the host.
 namespace UnityEngine {
 	public static class Screen {
 		public static int width { get; set; } = 1280;
