@@ -21,8 +21,8 @@ public static class Host {
 		if (frames.Count > 0) {
 			try {
 				frames.Dequeue()();
-			} catch (InvalidOperationException) {
-				Console.WriteLine("not on this screen");
+			} catch (Exception e) when (e is InvalidOperationException || e is ArgumentException) {
+				Console.WriteLine("not on this screen, or no such key");
 			}
 		}
 		StandIn.Step(deltaTime);
@@ -71,10 +71,13 @@ public static class Host {
 				frames.Enqueue(() => FindObjects<MobileNatives>().First().UrlPassed(arg));
 				return true;
 			case "size":
-				string[] size = arg.Split(' ');
-				Screen.width = int.Parse(size[0]);
-				Screen.height = int.Parse(size[1]);
-				Screen.dpi = size.Length > 2 ? float.Parse(size[2]) : Screen.dpi;
+				int[] size = arg.Split(' ').Select(n => { int value; return int.TryParse(n, out value) ? value : 0; }).ToArray();
+				if (size.Length < 2 || size.Any(n => n <= 0)) {
+					return false;
+				}
+				Screen.width = size[0];
+				Screen.height = size[1];
+				Screen.dpi = size.Length > 2 ? size[2] : Screen.dpi;
 				return true;
 			case "screen":
 				Console.WriteLine(ScreenText());

@@ -61,7 +61,7 @@ namespace UnityEngine {
 		}
 
 		public Component GetComponent(Type type) {
-			return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
+			return components.FirstOrDefault(c => type.IsInstanceOfType(c));
 		}
 
 		public T GetComponent<T>() {
