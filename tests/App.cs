@@ -26,7 +26,6 @@ public class App : IDisposable {
 
 	public void Dispose() {
 		Quit();
-		StandIns.Stop();
 	}
 
 	/// <summary>

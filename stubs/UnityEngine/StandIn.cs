@@ -15,6 +15,7 @@ namespace UnityEngine {
 		internal static Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
 		internal static string sceneToLoad;
 		static bool building;
+		static Dictionary<Type, Dictionary<string, MethodInfo>> messages = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
 		/// <summary>
 		/// What the device's clipboard holds, and every URL handed to the device's browser.
@@ -37,13 +38,13 @@ namespace UnityEngine {
 		public static void Step(float deltaTime) {
 			Time.deltaTime = deltaTime;
 			Time.time += deltaTime;
-			foreach (MonoBehaviour b in Live()) {
+			foreach (MonoBehaviour b in behaviours.ToList()) {
 				if (!b.started && Live(b)) {
 					b.started = true;
 					Send(b, "Start");
 				}
 			}
-			foreach (MonoBehaviour b in Live()) {
+			foreach (MonoBehaviour b in behaviours.ToList()) {
 				if (b.started && Live(b)) {
 					Send(b, "Update");
 				}
@@ -51,7 +52,7 @@ namespace UnityEngine {
 			foreach (Coroutine c in coroutines.ToList()) {
 				c.Resume();
 			}
-			foreach (MonoBehaviour b in Live()) {
+			foreach (MonoBehaviour b in behaviours.ToList()) {
 				if (b.started && Live(b)) {
 					Send(b, "LateUpdate");
 				}
@@ -64,7 +65,7 @@ namespace UnityEngine {
 		/// Sends OnApplicationQuit to every live script, as the engine does when the app ends.
 		/// </summary>
 		public static void Quit() {
-			foreach (MonoBehaviour b in Live()) {
+			foreach (MonoBehaviour b in behaviours.ToList()) {
 				Send(b, "OnApplicationQuit");
 			}
 		}
@@ -122,10 +123,6 @@ namespace UnityEngine {
 			Fire(go, EventTriggerType.PointerUp);
 		}
 
-		static List<MonoBehaviour> Live() {
-			return behaviours.Where(b => !b.destroyed).ToList();
-		}
-
 		internal static bool Live(MonoBehaviour b) {
 			return !b.destroyed && b.awoken && b.enabled && !b.gameObject.isPrefab && b.gameObject.activeInHierarchy;
 		}
@@ -135,17 +132,32 @@ namespace UnityEngine {
 		/// as in the engine.
 		/// </summary>
 		internal static void Send(MonoBehaviour b, string message) {
-			for (Type t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType) {
-				MethodInfo method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-				if (method != null) {
-					try {
-						method.Invoke(b, null);
-					} catch (TargetInvocationException e) {
-						Debug.Log(e.InnerException);
-					}
-					return;
+			MethodInfo method = Message(b.GetType(), message);
+			if (method != null) {
+				try {
+					method.Invoke(b, null);
+				} catch (TargetInvocationException e) {
+					Debug.Log(e.InnerException);
 				}
 			}
+		}
+
+		/// <summary>
+		/// The most derived method of that name with no parameters, looked up once a type.
+		/// </summary>
+		static MethodInfo Message(Type type, string message) {
+			Dictionary<string, MethodInfo> found;
+			if (!messages.TryGetValue(type, out found)) {
+				found = messages[type] = new Dictionary<string, MethodInfo>();
+			}
+			MethodInfo method;
+			if (!found.TryGetValue(message, out method)) {
+				for (Type t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType) {
+					method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				}
+				found[message] = method;
+			}
+			return method;
 		}
 
 		/// <summary>
@@ -207,6 +219,7 @@ namespace UnityEngine {
 			if ((object)go == null) {
 				obj.destroyed = true;
 				((Component)obj).gameObject.components.Remove((Component)obj);
+				behaviours.Remove(obj as MonoBehaviour);
 				return;
 			}
 			foreach (Transform child in go.transform) {
