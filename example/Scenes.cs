@@ -112,11 +112,13 @@ public static class Scenes {
 		game.AddComponent<AndroidBackButton>();
 		game.AddComponent<PlayerManager>();
 		game.AddComponent<BlockManager>();
+		Make<MobileNatives>("MobileNatives");
 	}
 
 	static void BuildBlockSelect() {
 		var blockSelect = Make<BlockSelect>("BlockSelect");
 		blockSelect.gameObject.AddComponent<AndroidBackButton>();
+		Make<MobileNatives>("MobileNatives");
 	}
 
 	/// <summary>

@@ -2,6 +2,7 @@
 // skin button, links into the app, Patreon, play tracking, dialogs and a lost connection.
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using StandInServers;
 using UnityEngine;
@@ -65,16 +66,20 @@ public class LoginTests {
 	}
 
 	[Fact]
-	public void LinksJoinATeamLogInWithPatreonAndPickALobby() {
+	public void LinksPickALobbyJoinATeamFromAGameAndLogInWithPatreon() {
 		App.Start();
 		App.ServersReady();
+		App.Do("open galvaro://second");
+		App.Join();
+		var ws = (WebSocketSharp.WebSocket)typeof(Socket).GetField("ws", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Assert.Equal(StandIns.SecondLobbyPort, ws.Url.Port);
 		App.Do("open galvaro://team-a123456");
+		Assert.Contains("Are you sure you want to\nexit to the main menu?", App.Screen);
+		App.Do("press Yes");
 		App.Until(() => TeamServer.Received.Any(p => p[0] == (byte)TeamServer.In.REQUEST_TEAM_ID), "the team request");
 		Assert.Equal("123456", Encoding.UTF8.GetString(TeamServer.Received.First().Skip(1).ToArray()));
 		App.Do("open galvaro://patreoncode-XYZ");
 		App.Until(() => HttpStandIn.Requests.Contains("/login2.php?code=XYZ"), "the Patreon login");
-		App.Do("open galvaro://local");
-		Assert.Equal("local", Servers.lastSelectedAnimal);
 	}
 
 	[Fact]

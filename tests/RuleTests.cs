@@ -198,7 +198,9 @@ public class RuleTests {
 	public void AFailedConnectionRetriesOnceThroughAFreshServersList() {
 		App.Start();
 		App.ServersReady();
-		Servers.locations[0].gamemodes[0].versions[0].lobbies[0].port = 7998;
+		foreach (Lobby lobby in Servers.locations[0].gamemodes[0].versions[0].lobbies) {
+			lobby.port = 7997;
+		}
 		System.Threading.Thread.Sleep(5000);
 		App.Do("press Join");
 		App.Until(() => App.GameGot().Contains(Socket.SendAction.READY), "the game after the retry");

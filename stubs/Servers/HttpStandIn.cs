@@ -90,13 +90,15 @@ namespace StandInServers {
 			response.Close();
 		}
 
-		// One local location with both game modes, and one team server, all on this machine.
+		// One local location with both game modes (the default one with a second lobby), and one team
+		// server, all on this machine.
 		public static string ServersJson(Settings s) {
 			int port = StandIns.WebSocketPort;
 			string lobby = "{\"port\":" + port + ",\"hash\":\"local\",\"ipv4\":\"127.0.0.1\",\"ipv6\":\"::1\"}";
+			string second = "{\"port\":" + StandIns.SecondLobbyPort + ",\"hash\":\"second\",\"ipv4\":\"127.0.0.1\",\"ipv6\":\"::1\"}";
 			string modes = "";
 			foreach (string gm in new[] { "default", "teams" }) {
-				modes += (modes == "" ? "" : ",") + "{\"gm\":\"" + gm + "\",\"versions\":[{\"ver\":1,\"lobbies\":[" + lobby + "]}]}";
+				modes += (modes == "" ? "" : ",") + "{\"gm\":\"" + gm + "\",\"versions\":[{\"ver\":1,\"lobbies\":[" + lobby + (gm == "default" ? "," + second : "") + "]}]}";
 			}
 			return "{\"locations\":[{\"loc\":\"local\",\"locId\":1,\"pingIpv4\":\"127.0.0.1\",\"pingIpv6\":\"[::1]\","
 				+ "\"gamemodes\":[" + modes + "]}],"

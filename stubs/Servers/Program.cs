@@ -7,7 +7,8 @@
 //   --map-size          MAP_SIZE sent to game clients (160)
 // Variables SERVERS_HTTP_PORT, SERVERS_REQUIRED_VERSION, SERVERS_TEAM_SIZE and
 // SERVERS_MAP_SIZE set the same; flags win. --help prints the usage.
-// Websockets are always on port 7999, on 127.0.0.1 and ::1: /ping, /galvaro, /teamServer.
+// Websockets are always on 127.0.0.1 and ::1: port 7999 /ping, /galvaro, /teamServer (the lobby
+// with hash "local"), and port 7998 /galvaro (the default mode's second lobby, hash "second").
 //
 // Console: each stdin line is a packet sent to every connected game client:
 //   ACTION field...   ACTION is a server-to-client action name (e.g. PLAYER_POS), any case;

@@ -12,7 +12,8 @@ namespace StandInServers {
 		public int MapSize { get; set; } = 160;
 
 		public const string Usage = "usage: Servers.exe [--http-port N] [--required-version N] [--team-size N] [--map-size N]\n"
-			+ "(or the variables SERVERS_HTTP_PORT, SERVERS_REQUIRED_VERSION, SERVERS_TEAM_SIZE, SERVERS_MAP_SIZE)";
+			+ "(or the variables SERVERS_HTTP_PORT, SERVERS_REQUIRED_VERSION, SERVERS_TEAM_SIZE, SERVERS_MAP_SIZE)\n"
+			+ "websockets: port 7999 /ping /galvaro /teamServer (lobby hash \"local\"), port 7998 /galvaro (lobby hash \"second\")";
 
 		static readonly string[] flags = { "http-port", "required-version", "team-size", "map-size" };
 
@@ -52,6 +53,8 @@ namespace StandInServers {
 	public static class StandIns {
 		// The client pings on this port whatever the server list says, so it is fixed.
 		public const int WebSocketPort = 7999;
+		// The game server again, for the default mode's second lobby (hash "second").
+		public const int SecondLobbyPort = 7998;
 
 		public static Settings Current { get; private set; } = new Settings();
 
@@ -67,25 +70,29 @@ namespace StandInServers {
 				TeamServer.Reset();
 				HttpStandIn.Start(Current.HttpPort);
 				Console.WriteLine("http on http://*:" + Current.HttpPort + "/ (use it as http_proxy)");
-				foreach (IPAddress address in new[] { IPAddress.Loopback, IPAddress.IPv6Loopback }) {
-					var server = new WebSocketServer(address, WebSocketPort);
-					server.Log.Output = (data, file) => Console.WriteLine("ws " + data.Level + ": " + data.Message);
-					server.AddWebSocketService<GameServer.PingSession>("/ping");
-					server.AddWebSocketService<GameServer.Session>("/galvaro");
-					server.AddWebSocketService<TeamServer.Session>("/teamServer");
-					try {
-						server.Start();
-					} catch (Exception e) {
-						if (address.Equals(IPAddress.Loopback)) {
-							Stop();
-							throw;
+				foreach (int port in new[] { WebSocketPort, SecondLobbyPort }) {
+					foreach (IPAddress address in new[] { IPAddress.Loopback, IPAddress.IPv6Loopback }) {
+						var server = new WebSocketServer(address, port);
+						server.Log.Output = (data, file) => Console.WriteLine("ws " + data.Level + ": " + data.Message);
+						server.AddWebSocketService<GameServer.Session>("/galvaro");
+						if (port == WebSocketPort) {
+							server.AddWebSocketService<GameServer.PingSession>("/ping");
+							server.AddWebSocketService<TeamServer.Session>("/teamServer");
 						}
-						// IPv6 may be missing on a machine; clients then just fail to reach it.
-						Console.WriteLine("websockets on [::1] unavailable: " + e.Message);
-						continue;
+						try {
+							server.Start();
+						} catch (Exception e) {
+							if (address.Equals(IPAddress.Loopback)) {
+								Stop();
+								throw;
+							}
+							// IPv6 may be missing on a machine; clients then just fail to reach it.
+							Console.WriteLine("websockets on [::1] unavailable: " + e.Message);
+							continue;
+						}
+						sockets.Add(server);
+						Console.WriteLine("websockets on " + address + " port " + port + (port == WebSocketPort ? ": /ping /galvaro /teamServer" : ": /galvaro"));
 					}
-					sockets.Add(server);
-					Console.WriteLine("websockets on " + address + " port " + WebSocketPort + ": /ping /galvaro /teamServer");
 				}
 			}
 		}
