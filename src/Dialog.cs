@@ -103,6 +103,10 @@ public class Dialog : MonoBehaviour {
 	/// <param name="pressedButtonId">The button id</param>
 	public void DoCallback(int pressedButtonId){
 		
+		// A press while the dialog fades out is ignored, so the callback runs only once.
+		if(alphaTimerDirection == -1)
+			return;
+		
 		// Cleared before the callback so the callback can open a new dialog immediately.
 		isDialoging = false; // Dialog is no longer showing
 		

@@ -115,4 +115,8 @@ public class HitLine : MonoBehaviour {
 		
 	}
 	
+	void OnDestroy(){
+		Destroy(mat); // The material was made for this hit line alone
+	}
+	
 }

@@ -98,4 +98,10 @@ public class Honk : MonoBehaviour {
 		
 	}
 	
+	void OnDestroy(){
+		
+		Destroy(mat); // The material was made for this honk alone
+		
+	}
+	
 }

@@ -67,8 +67,10 @@ public class LastGameStats : MonoBehaviour {
 			}
 			if (counter == 5) {//lb rank
 				if (lbRank <= 0) {
-					// Going back to 0 here leaves slot 0 itself unchecked until the next tick.
-					counter = 0;
+					// Starts over before slot 0, with this slot's time up, so slot 0 is shown on the
+					// next frame.
+					counter = -1;
+					timer = 2;
 				}else{
 					statText.text = "#" + lbRank + " highest rank";
 				}

@@ -45,8 +45,8 @@ public class Minimap : MonoBehaviour {
                 bool value = ((data[i] & (1 << j)) != 0);
                 int index = (((i - 2) * 8) + j);
                 float x = Mathf.Floor(index / 80) % 80 + minX;
-                // Rows are counted from the top, so index 0 lands on y 80 and index 79 on y 1.
-                float y = 80 - index % 80;
+                // Rows are counted from the top, so index 0 lands on y 79 and index 79 on y 0.
+                float y = 79 - index % 80;
 
                 // Each cell covers a 2x2 pixel square on the 160x160 texture.
                 x *= 2;

@@ -5,8 +5,9 @@ public class MobileNatives : MonoBehaviour {
 	public static void CopyStringToClipboard(string data = "") {
 		using (AndroidJavaClass unityplayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
 			using (AndroidJavaObject currentactivity = unityplayer.GetStatic<AndroidJavaObject>("currentActivity")){
-				AndroidJavaClass clipboardclass = new AndroidJavaClass("com.welmenia.splixandroidnatives.Clipboard");
-				clipboardclass.CallStatic("CopyString", currentactivity, data);
+				using (AndroidJavaClass clipboardclass = new AndroidJavaClass("com.welmenia.splixandroidnatives.Clipboard")) {
+					clipboardclass.CallStatic("CopyString", currentactivity, data);
+				}
 			}
 		}
 	}

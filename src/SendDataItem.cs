@@ -52,7 +52,7 @@ public class SendDataItem {
                 break;
                 case Types.STRING:
                 try {
-                    byteCache = System.Text.Encoding.UTF8.GetBytes (stringValue);
+                    byteCache = System.Text.Encoding.UTF8.GetBytes (stringValue ?? string.Empty);
                 }
                 catch (EncoderFallbackException) {
                     Console.WriteLine ("error converting string to bytes");

@@ -162,7 +162,7 @@ public class Socket : MonoBehaviour {
 		List<SocketMessage> messagesToProcess;
 		lock(Socket.socketMessages) {
 			messagesToProcess = Socket.socketMessages.ToList();
-			Socket.socketMessages = new List<SocketMessage>();
+			Socket.socketMessages.Clear();
 		}
 		foreach(var m in messagesToProcess) {
 			if(m.type == SocketMessage.Types.CONNECT) {

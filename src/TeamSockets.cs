@@ -77,7 +77,7 @@ public class TeamSockets : MonoBehaviour {
         doTestFailed = true;
         TeamsUI.connectedTeamServerLetter = server.letter;
         ws4 = new TeamWs("ws://" + server.ipv4 + ":" + server.port + "/teamServer");
-        ws6 = new TeamWs("ws://" + server.ipv6 + ":" + server.port + "/teamServer");
+        ws6 = new TeamWs("ws://[" + server.ipv6 + "]:" + server.port + "/teamServer");
 
     }
 

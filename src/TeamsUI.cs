@@ -159,6 +159,8 @@ public class TeamsUI : MonoBehaviour {
         if (connectedPlayers != null) {
             Transform existingPlayer = connectedPlayers.Find(goName);
             if (existingPlayer != null) {
+                // Taken out of the list first, as Destroy only happens at the end of the frame.
+                existingPlayer.parent = null;
                 Destroy(existingPlayer.gameObject);
             }
             SetJoinButton();

@@ -358,6 +358,9 @@ public class OldTrail {
                 return false;
             } else {
                 Remove ();
+                // The copies made for the fade go with it.
+                Object.Destroy (lineMat);
+                Object.Destroy (shadowMat);
                 return true;
             }
         }

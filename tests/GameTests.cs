@@ -175,9 +175,9 @@ public class GameTests {
 		App.Join();
 		App.Server("MINIMAP 1:1 0:1 1:1");
 		Texture2D map = Minimap.self.img.sprite.texture;
-		App.Until(() => map.GetPixel(40, 144).a > 0, "the minimap strip");
-		Assert.Equal(0.4f, map.GetPixel(41, 145).a, 3);
-		Assert.Equal(0, map.GetPixel(42, 144).a);
+		App.Until(() => map.GetPixel(40, 142).a > 0, "the minimap strip");
+		Assert.Equal(0.4f, map.GetPixel(41, 143).a, 3);
+		Assert.Equal(0, map.GetPixel(42, 142).a);
 		Assert.Equal(App.MyPlayer.pos.x / 160, Minimap.self.player.anchorMin.x, 2);
 		Assert.Equal(1 - App.MyPlayer.pos.y / 160, Minimap.self.player.anchorMin.y, 2);
 	}

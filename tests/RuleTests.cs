@@ -165,7 +165,7 @@ public class RuleTests {
 	public void TheTeamSocketTakesIPv6WhenIPv4FailsAndReportsWhenBothFail() {
 		App.Start();
 		App.ServersReady();
-		Servers.teamServers = new[] { new galvaro.servers.TeamServer { ipv4 = "127.0.0.2", ipv6 = "[::1]", port = 7999, letter = "a", active = true } };
+		Servers.teamServers = new[] { new galvaro.servers.TeamServer { ipv4 = "127.0.0.2", ipv6 = "::1", port = 7999, letter = "a", active = true } };
 		Servers.activeTeamServers = Servers.teamServers.ToList();
 		App.Do("press Normal");
 		App.Until(() => TeamsUI.isHost, "the lobby over IPv6");

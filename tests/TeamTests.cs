@@ -65,10 +65,14 @@ public class TeamTests {
 		Assert.Contains("ShareText: Share this url with your\nfriends to create a team.", App.Screen);
 		var join = UnityEngine.Object.FindObjectsOfType<JoinButton>().Single();
 		Assert.True(join.disabled);
+		using (new Member(TeamId, "dave")) {
+			App.Until(() => !join.disabled, "Start for two players");
+		}
+		App.Until(() => join.disabled && App.Screen.Contains("ShareText: Share this url"), "the host alone again");
 		using (var carol = new Member(TeamId, "carol")) {
 			App.Until(() => !join.disabled, "Start for two players");
 			Assert.Contains("player-0: bob", App.Screen);
-			Assert.Contains("player-1: carol", App.Screen);
+			Assert.Contains("player-2: carol", App.Screen);
 			Assert.Contains("ShareText: Click Start to start the game.", App.Screen);
 			App.Do("team The Team");
 			App.Until(() => carol.Got(TeamSockets.ReceiveAction.SET_TEAM_USERNAME) == "The Team", "the team name");

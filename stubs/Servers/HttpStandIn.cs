@@ -100,10 +100,10 @@ namespace StandInServers {
 			foreach (string gm in new[] { "default", "teams" }) {
 				modes += (modes == "" ? "" : ",") + "{\"gm\":\"" + gm + "\",\"versions\":[{\"ver\":1,\"lobbies\":[" + lobby + (gm == "default" ? "," + second : "") + "]}]}";
 			}
-			return "{\"locations\":[{\"loc\":\"local\",\"locId\":1,\"pingIpv4\":\"127.0.0.1\",\"pingIpv6\":\"[::1]\","
+			return "{\"locations\":[{\"loc\":\"local\",\"locId\":1,\"pingIpv4\":\"127.0.0.1\",\"pingIpv6\":\"::1\","
 				+ "\"gamemodes\":[" + modes + "]}],"
 				+ "\"requiredMobileVersion\":" + s.RequiredMobileVersion + ",\"mobileAdData\":{},"
-				+ "\"teamServers\":[{\"ipv4\":\"127.0.0.1\",\"ipv6\":\"[::1]\",\"port\":" + port + ",\"letter\":\"a\",\"active\":true}]}";
+				+ "\"teamServers\":[{\"ipv4\":\"127.0.0.1\",\"ipv6\":\"::1\",\"port\":" + port + ",\"letter\":\"a\",\"active\":true}]}";
 		}
 	}
 }

@@ -218,12 +218,20 @@ namespace UnityEngine {
 			GameObject go = obj as GameObject;
 			if ((object)go == null) {
 				obj.destroyed = true;
-				((Component)obj).gameObject.components.Remove((Component)obj);
-				behaviours.Remove(obj as MonoBehaviour);
+				// A material or another asset belongs to no object.
+				if (obj is Component) {
+					((Component)obj).gameObject.components.Remove((Component)obj);
+					behaviours.Remove(obj as MonoBehaviour);
+				}
 				return;
 			}
 			foreach (Transform child in go.transform) {
 				DestroyNow(child.gameObject);
+			}
+			foreach (MonoBehaviour b in go.GetComponents<MonoBehaviour>()) {
+				if (b.awoken) {
+					Send(b, "OnDestroy");
+				}
 			}
 			go.transform.parent = null;
 			foreach (Component c in go.components) {

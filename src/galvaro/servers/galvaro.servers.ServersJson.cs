@@ -87,7 +87,7 @@ namespace galvaro.servers {
                 avgPing6 = 0f;
                 waitingForPing6 = false;
             }
-            string wsTarget = "ws://" + pingIpv6 + ":7999/ping";
+            string wsTarget = "ws://[" + pingIpv6 + "]:7999/ping";
             ws6 = new WebSocket (wsTarget);
             ws6.Log.Output = (data, msg) => {
                 Debug.Log (data.Message);
