@@ -30,8 +30,10 @@ public class Score : MonoBehaviour {
     void Update() {
         // Rounding away from the shown value, up when it rises and down when it falls, moves it
         // toward its target every frame and keeps it from stopping just short of it.
-        renderedScore = score > renderedScore ? Mathf.Ceil(Util.LerpT(renderedScore, score, 0.1f)) : Mathf.Floor(Util.LerpT(renderedScore, score, 0.1f));
-        renderedBlocks = blocks > renderedBlocks ? Mathf.Ceil(Util.LerpT(renderedBlocks, blocks, 0.1f)) : Mathf.Floor(Util.LerpT(renderedBlocks, blocks, 0.1f));
+        float nextScore = Util.LerpT(renderedScore, score, 0.1f);
+        float nextBlocks = Util.LerpT(renderedBlocks, blocks, 0.1f);
+        renderedScore = score > renderedScore ? Mathf.Ceil(nextScore) : Mathf.Floor(nextScore);
+        renderedBlocks = blocks > renderedBlocks ? Mathf.Ceil(nextBlocks) : Mathf.Floor(nextBlocks);
         
         // A rank that arrives before the total is counted as the total, so the display never reads
         // "rank 5 of 3".
