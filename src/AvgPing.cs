@@ -23,10 +23,10 @@ public class AvgPing : MonoBehaviour {
 		
 		if(self != null){
 
-			float head = Time.time - self.lastPingTime;
+			float pingResult = Time.time - self.lastPingTime;
 
 			// Halfway blend: a previous 100 ms and a new 200 ms sample give 150 ms.
-			thisServerAvgPing = Mathf.Lerp(thisServerAvgPing, head, 0.5f); // Lerp the avgping value
+			thisServerAvgPing = Mathf.Lerp(thisServerAvgPing, pingResult, 0.5f); // Lerp the avgping value
 			
 			// Shown in milliseconds, rounded to a whole number.
 			self.pingText.text = Mathf.Round(thisServerAvgPing * 1000).ToString();

@@ -70,7 +70,7 @@ public class BlockManager : MonoBehaviour {
 	/// <summary>
 	/// Drops the blocks more than VIEWPORT_RADIUS away from pos on either axis.
 	/// </summary>
-	public static void Removeblocksoutsideviewport(Vector2 pos) {
+	public static void RemoveBlocksOutsideViewport(Vector2 pos) {
 		foreach(var pair in blocks.ToList()) {
 			if(Mathf.Abs(pair.Value.x - pos.x) > Config.VIEWPORT_RADIUS || Mathf.Abs(pair.Value.y - pos.y) > Config.VIEWPORT_RADIUS) {
 				pair.Value.Remove();

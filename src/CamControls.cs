@@ -69,15 +69,15 @@ public class CamControls : MonoBehaviour {
 			float progress = camShakeForce.timer;
 			
 			float shakeForceRotMul = 0; // Multiplier for the rotation shake
-			float shakeForcegeMul = 0; // Multiplier for the position shake
+			float shakeForcePosMul = 0; // Multiplier for the position shake
 			
 			// Lerp multipliers
 			if(progress < 1){
 				shakeForceRotMul = Ease.Out(progress);
-				shakeForcegeMul = Ease.InOut(progress);
+				shakeForcePosMul = Ease.InOut(progress);
 			}else if(progress < 8){
 				shakeForceRotMul = Ease.InOut(Mathf.InverseLerp(8, 1, progress));
-				shakeForcegeMul = Ease.In(Mathf.InverseLerp(8, 1, progress));
+				shakeForcePosMul = Ease.In(Mathf.InverseLerp(8, 1, progress));
 			}else{
 				// A removed force still adds this frame with both multipliers at zero, so it
 				// contributes nothing.
@@ -87,11 +87,11 @@ public class CamControls : MonoBehaviour {
 			shake.x += camShakeForce.amount.x * shakeForceRotMul; // Add initial shake
 			shake.y += camShakeForce.amount.y * shakeForceRotMul;
 			
-			shake.x += camShakeForce.amount.x * Mathf.Cos(progress * 8) * 0.04f * shakeForcegeMul; // Add second shake (Rounded effect)
-			shake.y += camShakeForce.amount.y * Mathf.Cos(progress * 7) * 0.04f * shakeForcegeMul;
+			shake.x += camShakeForce.amount.x * Mathf.Cos(progress * 8) * 0.04f * shakeForcePosMul; // Add second shake (Rounded effect)
+			shake.y += camShakeForce.amount.y * Mathf.Cos(progress * 7) * 0.04f * shakeForcePosMul;
 			
 			if(camShakeForce.doRotate) // Add the rotation
-				rotation += Mathf.Cos(progress * 9) * 0.3f * shakeForcegeMul;
+				rotation += Mathf.Cos(progress * 9) * 0.3f * shakeForcePosMul;
 			
 		}
 		

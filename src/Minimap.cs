@@ -36,8 +36,8 @@ public class Minimap : MonoBehaviour {
     public void ParseData(byte[] data) {
         // data[1] selects a column strip 20 cells wide, so strip 2 begins at cell x 40; data[0] is
         // skipped.
-        int w = data[1];
-        int minX = w * 20;
+        int strip = data[1];
+        int minX = strip * 20;
         // Each byte after the header holds 8 cells, low bit first, filled down each column of 80
         // cells.
         for (int i = 2; i < data.Length; i++) {

@@ -319,14 +319,14 @@ public class Player : MonoBehaviour {
 		}
 
 		//draw positioning 
-		Vector2 drawPosSet;
+		Vector2 drawPosTarget;
 		if (isDead && !deathWasCertain) {
-			drawPosSet = uncertainDeathPosition;
+			drawPosTarget = uncertainDeathPosition;
 		}
 		else {
-			drawPosSet = pos;
+			drawPosTarget = pos;
 		}
-		drawPos = Util.LerpT(drawPos, drawPosSet, 0.23f);
+		drawPos = Util.LerpT(drawPos, drawPosTarget, 0.23f);
 		transform.position = new Vector2(drawPos.x, -drawPos.y);
 
 		//collisions
@@ -470,14 +470,14 @@ public class DeadPart {
 		//set pOffset
 		float angleM = startAngle + angle/2;
 		angleM *= Mathf.Deg2Rad;
-		float dir = Mathf.Min(Mathf.Abs(dirF - angleM), Mathf.Abs(dirF - Mathf.PI*2 - angleM), Mathf.Abs(dirF + Mathf.PI*2 - angleM));
-		pOffset = new Vector2(Mathf.Sin(angleM), Mathf.Cos(angleM)) * dir * 0.5f * (thisPieceRandomDist + 1);
+		float angleFromDir = Mathf.Min(Mathf.Abs(dirF - angleM), Mathf.Abs(dirF - Mathf.PI*2 - angleM), Mathf.Abs(dirF + Mathf.PI*2 - angleM));
+		pOffset = new Vector2(Mathf.Sin(angleM), Mathf.Cos(angleM)) * angleFromDir * 0.5f * (thisPieceRandomDist + 1);
 
 	}
 
 	public void Animate (float time) {
-		float digit = 1 - Mathf.Pow(2, -2*time);
-		obj.localPosition = Player.PLAYER_LOCAL_POS + (Vector3)(pOffset * digit);
+		float progress = 1 - Mathf.Pow(2, -2*time);
+		obj.localPosition = Player.PLAYER_LOCAL_POS + (Vector3)(pOffset * progress);
 	}
 
 	public void Remove () {

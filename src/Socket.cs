@@ -369,7 +369,7 @@ public class Socket : MonoBehaviour {
 					p.serverPos = serverPos;
 					p.serverDir = dir;
 
-					BlockManager.Removeblocksoutsideviewport(p.pos);
+					BlockManager.RemoveBlocksOutsideViewport(p.pos);
 				}else {
 					p.dir = dir;
 				}
@@ -553,8 +553,8 @@ public class Socket : MonoBehaviour {
 			}
 
 			if(action == ReceiveAction.PLAYER_HIT_LINE && data.Length > 7) {
-				int myId = Util.BytesToInt(new byte[]{ data[1], data[2]});
-				Player player = PlayerManager.GetPlayer(myId, PlayerManager.PlayerLists.Game);
+				int playerId = Util.BytesToInt(new byte[]{ data[1], data[2]});
+				Player player = PlayerManager.GetPlayer(playerId, PlayerManager.PlayerLists.Game);
 
 				byte bid = data[3];
 				ColorGroup color = Util.GetColorForBlockSkinId(bid);
@@ -598,8 +598,8 @@ public class Socket : MonoBehaviour {
 
 			if(action == ReceiveAction.TEAM_LIFE_COUNT && data.Length > 2) {
 				int teamLives = data[1];
-				int lifes = data[2];
-				heartsUI.SetCount(teamLives, lifes);
+				int totalLives = data[2];
+				heartsUI.SetCount(teamLives, totalLives);
 			}
 		}
 	}

@@ -174,7 +174,7 @@ public class TeamSockets : MonoBehaviour {
             }
 
             if(action == ReceiveAction.ADD_PLAYER && data.Length > 1) {
-                var myId = Util.BytesToInt(new byte[] { data[1] });
+                var playerId = Util.BytesToInt(new byte[] { data[1] });
                 var name = string.Empty;
                 try {
                     name = System.Text.Encoding.UTF8.GetString(data, 2, data.Length - 2 );
@@ -185,12 +185,12 @@ public class TeamSockets : MonoBehaviour {
                         throw;
                     }
                 }
-                TeamsUI.self.AddPlayer(myId, name);
+                TeamsUI.self.AddPlayer(playerId, name);
             }
 
             if(action == ReceiveAction.REMOVE_PLAYER && data.Length > 1) {
-                var myId = Util.BytesToInt(new byte[] { data[1] });
-                TeamsUI.self.RemovePlayer(myId);
+                var playerId = Util.BytesToInt(new byte[] { data[1] });
+                TeamsUI.self.RemovePlayer(playerId);
             }
 
             // A location id of 0 is mapped to -1 before the lookup.
@@ -210,15 +210,15 @@ public class TeamSockets : MonoBehaviour {
                 var ips4 = serverInfo.lobby.ipv4 + ":" + serverInfo.lobby.port;
                 // IPv6 addresses are put in brackets so the port can follow.
                 var ips6 = "[" + serverInfo.lobby.ipv6 + "]:" + serverInfo.lobby.port;
-                var ips4lengthData = new SendDataItem(ips4).ToBytes();
+                var ips4Bytes = new SendDataItem(ips4).ToBytes();
 
                 print("sending SEND_IPS " + preferredServerLocationId + " " + ips4 + " " + ips6);
                 // Layout: a 1-byte location, a 2-byte length of the encoded IPv4 item, that item,
                 // then the IPv6 item. The length lets the receiver split the two addresses.
                 Send(SendAction.SEND_IPS,
                     new SendDataItem(preferredServerLocationId, 1),
-                    new SendDataItem(ips4lengthData.Length, 2),
-                    new SendDataItem(ips4lengthData),
+                    new SendDataItem(ips4Bytes.Length, 2),
+                    new SendDataItem(ips4Bytes),
                     new SendDataItem(ips6)
                 );
             }

@@ -109,10 +109,10 @@ public class TeamsUI : MonoBehaviour {
                 //because bytes-into-array needs to be the same as the one in GameServer.CheckPingsNoPlayers on the teamserver
                 sendItems.Add(new SendDataItem(location.locId, 1));//loc, byte (1 or 5)
                 // A location with no ping tries sends 0 instead of an average that means nothing.
-                int pingShort = location.pingTries > 0 ? (int)location.avgPing : 0;
-                int pingLong = location.pingTries6 > 0 ? (int)location.avgPing6 : 0;
-                sendItems.Add(new SendDataItem(pingShort, 2));//ping (avg), short
-                sendItems.Add(new SendDataItem(pingLong, 2));//ping6 (avg6), short
+                int ping = location.pingTries > 0 ? (int)location.avgPing : 0;
+                int ping6 = location.pingTries6 > 0 ? (int)location.avgPing6 : 0;
+                sendItems.Add(new SendDataItem(ping, 2));//ping (avg), short
+                sendItems.Add(new SendDataItem(ping6, 2));//ping6 (avg6), short
             }
             TeamSockets.Send(TeamSockets.SendAction.PING_DATA, sendItems.ToArray());
         }

@@ -185,10 +185,10 @@ public class Trail : MonoBehaviour {
 /// twin placed 0.1 right, 0.1 down and 0.05 further back than the coloured piece.
 /// </summary>
 public class TrailPart {
-    public GameObject obj1;
-    public GameObject obj2;
-    public GameObject obj1Shadow;
-    public GameObject obj2Shadow;
+    public GameObject corner;
+    public GameObject line;
+    public GameObject cornerShadow;
+    public GameObject lineShadow;
 
     public Vector2 startPos { get; private set; }
 
@@ -205,21 +205,21 @@ public class TrailPart {
         this.parent = parent;
         this.fallbackAngle = fallbackAngle;
 
-        obj1 = CreateObj ("trailCorner", Meshes.halfCircleMesh, lineMat);
+        corner = CreateObj ("trailCorner", Meshes.halfCircleMesh, lineMat);
         Vector3 worldPos = startPos;
         worldPos.z = -1.5f;
         // Trail coordinates grow downward, so y is negated to reach world space.
         worldPos.y *= -1f;
         Vector3 realScale = Vector3.one * 0.6f;
-        obj1.transform.position = worldPos + new Vector3 (-0.1f, 0.1f, -0.05f);
-        obj1.transform.localScale = realScale;
+        corner.transform.position = worldPos + new Vector3 (-0.1f, 0.1f, -0.05f);
+        corner.transform.localScale = realScale;
 
-        obj1Shadow = CreateObj ("trailCornerShadow", Meshes.halfCircleMesh, shadowMat);
-        obj1Shadow.transform.position = worldPos;
-        obj1Shadow.transform.localScale = realScale;
+        cornerShadow = CreateObj ("trailCornerShadow", Meshes.halfCircleMesh, shadowMat);
+        cornerShadow.transform.position = worldPos;
+        cornerShadow.transform.localScale = realScale;
 
-        obj2 = CreateObj ("trailLine", Meshes.squareMesh, lineMat);
-        obj2Shadow = CreateObj ("trailLineShadow", Meshes.squareMesh, shadowMat);
+        line = CreateObj ("trailLine", Meshes.squareMesh, lineMat);
+        lineShadow = CreateObj ("trailLineShadow", Meshes.squareMesh, shadowMat);
 
         SetLineTransform ();
     }
@@ -235,10 +235,10 @@ public class TrailPart {
     }
 
     public void Remove () {
-        GameObject.Destroy (obj1);
-        GameObject.Destroy (obj1Shadow);
-        GameObject.Destroy (obj2);
-        GameObject.Destroy (obj2Shadow);
+        GameObject.Destroy (corner);
+        GameObject.Destroy (cornerShadow);
+        GameObject.Destroy (line);
+        GameObject.Destroy (lineShadow);
     }
 
     public void SetEndPos (Vector2 endPos) {
@@ -291,26 +291,26 @@ public class TrailPart {
         Quaternion rotation = Quaternion.Euler (0f, 0f, angle);
         // The quad is centred on the segment midpoint, because its x scale equals the full segment
         // length.
-        Vector2 normal = Vector2.Lerp (startPos, endPos, 0.5f);
-        Vector3 worldPos = normal;
+        Vector2 midpoint = Vector2.Lerp (startPos, endPos, 0.5f);
+        Vector3 worldPos = midpoint;
         worldPos.z = -1.5f;
         worldPos.y *= -1f;
-        obj2.transform.position = worldPos + new Vector3 (-0.1f, 0.1f, -0.05f);
-        obj2Shadow.transform.position = worldPos;
+        line.transform.position = worldPos + new Vector3 (-0.1f, 0.1f, -0.05f);
+        lineShadow.transform.position = worldPos;
         Vector3 realScale = localScale;
-        obj2.transform.localScale = realScale;
-        obj2Shadow.transform.localScale = realScale;
-        obj2Shadow.transform.rotation = rotation;
-        obj2.transform.rotation = rotation;
-        obj1Shadow.transform.rotation = rotation;
-        obj1.transform.rotation = rotation;
+        line.transform.localScale = realScale;
+        lineShadow.transform.localScale = realScale;
+        lineShadow.transform.rotation = rotation;
+        line.transform.rotation = rotation;
+        cornerShadow.transform.rotation = rotation;
+        corner.transform.rotation = rotation;
     }
 
     public void SetMaterials (Material lineMat, Material shadowMat) {
-        obj1.GetComponent<MeshRenderer> ().material = lineMat;
-        obj2.GetComponent<MeshRenderer> ().material = lineMat;
-        obj1Shadow.GetComponent<MeshRenderer> ().material = shadowMat;
-        obj2Shadow.GetComponent<MeshRenderer> ().material = shadowMat;
+        corner.GetComponent<MeshRenderer> ().material = lineMat;
+        line.GetComponent<MeshRenderer> ().material = lineMat;
+        cornerShadow.GetComponent<MeshRenderer> ().material = shadowMat;
+        lineShadow.GetComponent<MeshRenderer> ().material = shadowMat;
     }
 }
 /// <summary>
