@@ -264,11 +264,11 @@ public class Player : MonoBehaviour {
 		//do movement
 		if (!isDead || !deathWasCertain) {
 			if (LocalPlayerMovement.self.didSendSecondReady || !isMyPlayer) {
-				float moveOffset = Time.deltaTime * 6;
+				float moveOffset = Time.deltaTime * Config.GLOBAL_SPEED;
 
 				//serverPos
 				if (moveRelativeToServerPosNextFrame) {
-					moveOffset = (Time.time - lastServerPosSentTime) * 6;
+					moveOffset = (Time.time - lastServerPosSentTime) * Config.GLOBAL_SPEED;
 					moveRelativeToServerPosNextFrame = false;
 				}
 				if (isMyPlayer) {

@@ -210,7 +210,7 @@ public class Servers : MonoBehaviour {
                 foreach (Gamemode gm in location.gamemodes) {
                     if (gm.gm == gamemode) {
                         foreach (galvaro.servers.Version ver in gm.versions) {
-                            if (ver.ver == 1) {
+                            if (ver.ver == Config.COMPATIBLE_CLIENT_VERSION) {
                                 foreach (Lobby lobby in ver.lobbies) {
                                     if (lobby.hash == lastSelectedAnimal) {
                                         serverLobby = lobby;
@@ -256,7 +256,7 @@ public class Servers : MonoBehaviour {
             foreach (Gamemode gm in selectedLocation.gamemodes) {
                 if (gm.gm == gamemode) {
                     foreach (galvaro.servers.Version ver in gm.versions) {
-                        if (ver.ver == 1) {
+                        if (ver.ver == Config.COMPATIBLE_CLIENT_VERSION) {
                             lobbies = ver.lobbies;
                             break;
                         }

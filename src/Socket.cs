@@ -319,7 +319,7 @@ public class Socket : MonoBehaviour {
 				// Pushes the server position forward by the distance travelled in half a round
 				// trip at 6 blocks per second, assuming AvgPing is in seconds. For example, a 0.1
 				// s ping gives 0.05 * 6 = 0.3 blocks.
-				var sendLag = AvgPing.thisServerAvgPing / 2f * 6f; //pingtime / 2 (to get lag of own packet) * 6 = players per second, how much he moved
+				var sendLag = AvgPing.thisServerAvgPing / 2f * Config.GLOBAL_SPEED; //pingtime / 2 (to get lag of own packet) * 6 = players per second, how much he moved
 				bool tooFarOff = true;
 				if(p.isMyPlayer) {
 
