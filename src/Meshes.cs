@@ -98,7 +98,7 @@ public class Meshes : MonoBehaviour {
         for (int i = 0; i < detail; i++) {
             // The first and last points sit on the two edges: with detail 12, steps are 180/11
             // degrees.
-            float angleRad = (Mathf.PI * (angle / 180)) * ((float)i / (detail - 1f));
+            float angleRad = (Mathf.PI * (angle / 180)) * (i / (detail - 1f));
             vertices[i + 1] = new Vector3(Mathf.Sin(angleRad) * .5f, Mathf.Cos(angleRad) * .5f, 0f);
             //triangles
             if (i < detail - 1) {

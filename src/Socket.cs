@@ -57,8 +57,8 @@ public class Socket : MonoBehaviour {
 
 	/// <summary>
 	/// Shared between the socket thread and the main thread; every access must hold its lock.
-	/// Update swaps in a new list rather than clearing, so callbacks can keep appending while the
-	/// batch is processed.
+	/// Update copies the batch and clears the list under the lock, so callbacks can keep appending
+	/// while the batch is processed.
 	/// </summary>
 	public static List<SocketMessage> socketMessages = new List<SocketMessage>();
 	static private WebSocket ws;
@@ -107,9 +107,9 @@ public class Socket : MonoBehaviour {
 		Debug.Log("server ip is " + ip);
 
 		ws = new WebSocket (ip);
-		ws.Log.Output = new Action<LogData, string>((data, msg) => {
+		ws.Log.Output = (data, msg) => {
 			Debug.Log(data.Message);
-		});
+		};
 		ws.OnOpen += RealOnOpen;
 		ws.OnMessage += RealOnMessage;
 		ws.OnError += (sender, e) => {
@@ -281,15 +281,13 @@ public class Socket : MonoBehaviour {
 	public static bool Send (SendAction action, params SendDataItem[] data) {
 		if(ws != null && ws.ReadyState == WebSocketState.Open) {
 			List<byte> bytes = new List<byte>();
-			byte actionByte = (byte)action;
-			bytes.Add(actionByte);
+			bytes.Add((byte)action);
 			foreach(var d in data) {
 				if(!d.skip) {
 					bytes.AddRange(d.ToBytes());
 				}
 			}
-			byte[] bytesArray = bytes.ToArray();
-			ws.Send(bytesArray);
+			ws.Send(bytes.ToArray());
 			return true;
 		}
 		return false;

@@ -256,7 +256,7 @@ public class TeamSockets : MonoBehaviour {
                         // An unknown location leaves ips empty.
                         if(val.pingTries6 > 0 && val.pingTries <= 0) {
                             has6 = true;
-                        }else if(val.pingTries6 > 0 && val.pingTries6 > 0 && val.avgPing6 < val.avgPing) {
+                        }else if(val.pingTries6 > 0 && val.avgPing6 < val.avgPing) {
                             has6 = true;
                         }
 

@@ -297,9 +297,8 @@ public class TrailPart {
         worldPos.y *= -1f;
         line.transform.position = worldPos + new Vector3 (-0.1f, 0.1f, -0.05f);
         lineShadow.transform.position = worldPos;
-        Vector3 realScale = localScale;
-        line.transform.localScale = realScale;
-        lineShadow.transform.localScale = realScale;
+        line.transform.localScale = localScale;
+        lineShadow.transform.localScale = localScale;
         lineShadow.transform.rotation = rotation;
         line.transform.rotation = rotation;
         cornerShadow.transform.rotation = rotation;
